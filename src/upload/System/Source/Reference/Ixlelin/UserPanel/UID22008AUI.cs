@@ -47,10 +47,10 @@ namespace Ixlelin.UserPanel
                 oDC.Write();
                 WebCells.LOGON_CACHE = oDC.LOGON_CACHE;
 
-                string sPrintableDocument = this.APP_PATH + "cfg\\PrintableDocument.xml";
+                string sPrintableDocument = this.APP_PATH + "cfg/PrintableDocument.xml";
                 if (   !File.Exists(sPrintableDocument)  )
                 {
-                    sPrintableDocument  = this.APP_PATH + "cfg\\PrintableDocument.config" ;
+                    sPrintableDocument  = this.APP_PATH + "cfg/PrintableDocument.config" ;
                 }
 
                 if (   File.Exists(sPrintableDocument)  )             
@@ -70,13 +70,13 @@ namespace Ixlelin.UserPanel
                     }
                     string AdapterName = Configs.getValue(DefaultPrintableDocument) ;
                     string sAdapterFile = "";
-                    sAdapterFile = this.APP_PATH + "System\\Extensions\\" + AdapterName + ".dll" ;
+                    sAdapterFile = this.APP_PATH + "System/Extensions/" + AdapterName + ".dll" ;
                     if (  File.Exists(sAdapterFile) ) 
                     {
                         System.Reflection.Assembly oAssembly= Util.ReadAssembly(sAdapterFile);
                         Ixlelin.Framework.PrintableDocument oPrintableDocument = (PrintableDocument)oAssembly.CreateInstance(AdapterName);
                         
-                        string sLLTemplate = this.APP_PATH + "Layouts\\Default\\UID22008A.lst" ;
+                        string sLLTemplate = this.APP_PATH + "Layouts/Default/UID22008A.lst" ;
                         if (  File.Exists(sLLTemplate) ) 
                         {
                             WebCells.Wxf_LLViewer = true;
@@ -142,13 +142,13 @@ namespace Ixlelin.UserPanel
                 
                 ZZTrace.Debug(ZFILE_NAME,oBB.WXFLite.RecordCount);
                 oDC.Write();
-                string sLLTemplate = this.APP_PATH + "Layouts\\Default\\UID22008A.lst";
+                string sLLTemplate = this.APP_PATH + "Layouts/Default/UID22008A.lst";
 
                 if (this.LOGON_LANG != "" && IsLanguageFolder(this.LOGON_LANG)) 
                 {
-                    if (File.Exists(this.APP_PATH + "Layouts\\Default\\" + this.LOGON_LANG + "\\UID22008A.lst")) 
+                    if (File.Exists(this.APP_PATH + "Layouts/Default/" + this.LOGON_LANG + "/UID22008A.lst")) 
                     {
-                        sLLTemplate = this.APP_PATH + "Layouts\\Default\\" + this.LOGON_LANG + "\\UID22008A.lst";
+                        sLLTemplate = this.APP_PATH + "Layouts/Default/" + this.LOGON_LANG + "/UID22008A.lst";
                     }
                 }
                 if (File.Exists(sLLTemplate)) 
@@ -165,7 +165,7 @@ namespace Ixlelin.UserPanel
                     vc["STAGEU_STATUS"] = "";
                     vc["STATUS_CODE"] = "";
                     vc["XEVENT_CODE"] = "window.open('../UPl/PrintableDocument.ashx?Txt_LOGON_CACHE=" + oDC.LOGON_CACHE
-                            + "&Txt_UID_CODE=" + this.UID_CODE + "&l=" + ScriptUrlValue(this.LOGON_LANG) + "&d=NIX&lnk_DefaultPrintableDocument=xls');";
+                            + "&Txt_UID_CODE=" + this.UID_CODE + "&l=" + ScriptUrlValue(this.LOGON_LANG) + "&d=" + ScriptUrlValue(this.DbName) + "&lnk_DefaultPrintableDocument=xls');";
                     vc["MESSAGE_ID"] = "";
                     vc["STAGE_CODE"] = "";
                     vc["BTN_HK_CODE"] = "" ;
@@ -223,6 +223,7 @@ namespace Ixlelin.UserPanel
         public override void OnInit(System.Web.HttpContext objHttpContext)
         {   
         	    UID_CODE = "UID22008A" ;
+        	    oBB.UID_CODE = UID_CODE;
 
                 XStatus.OnInit(objHttpContext);
 
@@ -295,13 +296,13 @@ namespace Ixlelin.UserPanel
 									oToolbar.UID_CODE = UID_CODE;
 									oToolbar.Trans = Trans;
 
-                        			string sLLTemplate = this.APP_PATH   + "Layouts\\Default\\UID22008A.lst";
+                        			string sLLTemplate = this.APP_PATH   + "Layouts/Default/UID22008A.lst";
 
                                     if  (  LOGON_LANG != "" && IsLanguageFolder(LOGON_LANG)) 
                                     {
-                                         if ( File.Exists(  this.APP_PATH   + "Layouts\\Default\\" + LOGON_LANG + "\\UID22008A.lst" ) ) 
+                                         if ( File.Exists(  this.APP_PATH   + "Layouts/Default/" + LOGON_LANG + "/UID22008A.lst" ) ) 
                                          {
-                                            sLLTemplate  = this.APP_PATH   + "Layouts\\Default\\" + LOGON_LANG + "\\UID22008A.lst";
+                                            sLLTemplate  = this.APP_PATH   + "Layouts/Default/" + LOGON_LANG + "/UID22008A.lst";
                                          }
                                     }
                                     if  ( File.Exists(sLLTemplate) && !Ixlelin.Framework.Util.ZZGeneral.IsMobile() ) 
@@ -537,6 +538,7 @@ namespace Ixlelin.UserPanel
                                                 objWebTextBox.LINE_REVEAL = LINE_REVEAL;
 
                                                 objWebTextBox.Index = Index++;
+                                                objWebTextBox.Text = Ixlelin.Framework.Util.ZZGeneral.XRequest("lnk_" + COLUMN_FIELD);
                                                 if (  RELY_DEFAULT != "" )
                                                 {
                                                 WebBrowser objWebBrowser = new WebBrowser();
