@@ -732,6 +732,6 @@ namespace Ixlelin.UserPanel
 
                 private UID22008ABB oBB = new UID22008ABB();
 
-                private static System.Collections.Generic.Dictionary<string,VContexts> oData = new   System.Collections.Generic.Dictionary<string,VContexts>() ;
+                private static System.Collections.Concurrent.ConcurrentDictionary<string,VContexts> oData = new   System.Collections.Concurrent.ConcurrentDictionary<string,VContexts>() ;
     }
 }
