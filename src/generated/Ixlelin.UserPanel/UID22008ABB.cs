@@ -55,8 +55,6 @@ namespace Ixlelin.UserPanel
             _WXFLite.Variable("ZZAsyncWxfPage", "True");
 
             #region 
-            objZZQLite = new ZZQLite();
-
             QueryRows queryRows = new QueryRows(Trans);
             ZZSQLStatement sql = new ZZSQLStatement();
             sql.Trans = Trans;
@@ -98,12 +96,10 @@ namespace Ixlelin.UserPanel
 
 
             _Captions.ZZLiveBlock = ZZLiveBlock;
-            AttributeMapping mp;
             foreach(AttributeMapping m in objZZQLite.AttributeMappings)
             {
-                mp = m;
-                mp.Caption = _Captions.Caption(UID_CODE, mp.Caption);
-                _WXFLite.XDeclare(mp);
+                m.Caption = _Captions.Caption(UID_CODE, m.Caption);
+                _WXFLite.XDeclare(m);
             }
 
             _WXFLite.XDeclareFinal();
