@@ -24,11 +24,6 @@ namespace Ixlelin.Framework
 
     public class ZZDataPermission { }
 
-    public class ZZUSRDefine
-    {
-        public string ZZLiveBlock { get; set; }
-    }
-
     public class XConvert
     {
         public string ZZLiveBlock { get; set; }
@@ -311,7 +306,6 @@ namespace Ixlelin.Framework
         public string UID_CODE { get; set; }
         public string LOGON_LANG { get; set; }
         public string OPT_CODE { get; set; }
-        public bool All_Opt { get; set; }
         public StreamContext Trans { get; set; }
         public List<KeyValuePair<string, string>> Option { get; private set; }
 

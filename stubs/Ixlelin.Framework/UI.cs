@@ -105,8 +105,6 @@ namespace Ixlelin.Framework.UI
         internal override void Render(TextWriter writer) { writer.Write(Input("hidden")); }
     }
 
-    public class WebTR { }
-
     public class WebPanels
     {
         public string Title { get; set; }

@@ -181,7 +181,6 @@ namespace Ixlelin.UserPanel
         }
         public override void OnCancel()
         {
-            string  pLOGON_CACHE = WebHideBox.Text;
             ZZVIEW_STATUS_CODE = ZZEventStatus;
         }
         public override void Process()
@@ -321,18 +320,6 @@ namespace Ixlelin.UserPanel
               							oXForm.Trans = Trans;
               							oXForm.UID_CODE = this.UID_CODE;
               							oXForm.LOGON_LANG = LOGON_LANG;
-
-                                        ZZUSRDefine oZZUSRDefine = new ZZUSRDefine();
-                                        oZZUSRDefine.ZZLiveBlock = ZZLiveBlock;
-
-                              			WebTR objWebTR = new WebTR();
-
-										XOption objXOption = new XOption();
-										objXOption.ZZLiveBlock = XStatus["ZZLiveBlock"];
-              							objXOption.UID_CODE = this.UID_CODE;
-              							objXOption.Trans = Trans;
-              							objXOption.LOGON_LANG = LOGON_LANG;
-										objXOption.All_Opt = true;
 
                                         XOption objXOption_AP = new XOption();
 										objXOption_AP.ZZLiveBlock = ZZLiveBlock;
