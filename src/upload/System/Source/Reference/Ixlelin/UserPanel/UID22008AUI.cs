@@ -321,11 +321,11 @@ namespace Ixlelin.UserPanel
               							oXForm.UID_CODE = this.UID_CODE;
               							oXForm.LOGON_LANG = LOGON_LANG;
 
-                                        XOption objXOption_AP = new XOption();
-										objXOption_AP.ZZLiveBlock = ZZLiveBlock;
-              							objXOption_AP.UID_CODE = this.UID_CODE;
-              							objXOption_AP.Trans = Trans;
-              							objXOption_AP.LOGON_LANG = LOGON_LANG;
+                                        XOption objXOption = new XOption();
+										objXOption.ZZLiveBlock = ZZLiveBlock;
+              							objXOption.UID_CODE = this.UID_CODE;
+              							objXOption.Trans = Trans;
+              							objXOption.LOGON_LANG = LOGON_LANG;
 
                                         if ( Ixlelin.Framework.Util.ZZGeneral.XRequest("lnk_FILE_Viewer") == "Y" )
                                         {
@@ -502,9 +502,9 @@ namespace Ixlelin.UserPanel
 
                                                     objWebOption.Index = Index++;
  
-                                                    objXOption_AP.OPT_CODE = OPT_CODE;
-                                                    objXOption_AP.Process();
-                                                    objWebOption.Option = objXOption_AP.Option;
+                                                    objXOption.OPT_CODE = OPT_CODE;
+                                                    objXOption.Process();
+                                                    objWebOption.Option = objXOption.Option;
 
                                                     oXForm.AddObject(objWebOption);
                                             } else  {
